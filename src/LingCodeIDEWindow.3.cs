@@ -216,21 +216,15 @@ namespace CYLARA
                 Text = Panel.GetZIndex(ctrl).ToString(),
                 VerticalContentAlignment = VerticalAlignment.Center
             };
-            zIndexInput.LostFocus += (s, e) => ApplyZIndex(ctrl, zIndexInput.Text);
-            zIndexInput.KeyDown += (s, e) =>
-            {
-                if (e.Key == Key.Enter)
-                {
-                    ApplyZIndex(ctrl, zIndexInput.Text);
-                    e.Handled = true;
-                }
-            };
+            ZIndexHandler zIndex = new ZIndexHandler { zIndexInput = zIndexInput, Owner = this, Target = ctrl };
+            zIndexInput.LostFocus += zIndex.OnZIndexApplyClick;
+            zIndexInput.KeyDown += zIndex.OnZIndexKeyDown;
 
             panel.Children.Add(zIndexInput);
-            panel.Children.Add(CreateToolButton("上移", "向上调整一层", () => ChangeLayer(ctrl, 1)));
-            panel.Children.Add(CreateToolButton("下移", "向下调整一层", () => ChangeLayer(ctrl, -1)));
-            panel.Children.Add(CreateToolButton("置顶", "放到所有控件上方", () => SetLayer(ctrl, true)));
-            panel.Children.Add(CreateToolButton("置底", "放到所有控件下方", () => SetLayer(ctrl, false)));
+            panel.Children.Add(zIndex.CreateToolButton("上移", "向上调整一层", zIndex.BringForward));
+            panel.Children.Add(zIndex.CreateToolButton("下移", "向下调整一层", zIndex.SendBackward));
+            panel.Children.Add(zIndex.CreateToolButton("置顶", "放到所有控件上方", zIndex.BringToFront));
+            panel.Children.Add(zIndex.CreateToolButton("置底", "放到所有控件下方", zIndex.SendToBack));
             row.Children.Add(panel);
             return row;
         }

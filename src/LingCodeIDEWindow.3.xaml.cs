@@ -58,19 +58,8 @@ public partial class LingCodeIDEWindow
         }
     }
 
-    private sealed class ProjectPropertiesContext
+    private sealed partial class ProjectPropertiesContext
     {
-        public XDocument projectXml = null!;
-        public Window dialog = null!;
-        public LingCodeIDEWindow Owner = null!;
-        public TextBox iconPath = null!;
-        public Dictionary<string, TextBox> fields = null!;
-        public string projectFile = null!;
-        public Grid form = null!;
-
-        internal string GetProjectValue(string name, string fallback = "") =>
-            projectXml.Descendants().FirstOrDefault(element => element.Name.LocalName == name)?.Value ?? fallback;
-
         internal void BrowseIconFile(object sender, RoutedEventArgs e)
         {
             var picker = new Microsoft.Win32.OpenFileDialog

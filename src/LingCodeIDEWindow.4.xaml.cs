@@ -11,6 +11,9 @@ namespace CYLARA
         {
             internal bool IsOtherElement(FrameworkElement item) => !ReferenceEquals(item, Target);
 
+            // 置底时复用的子元素筛选委托，首次使用时创建。
+            internal Func<FrameworkElement, bool>? ChildFilter;
+
             /// <summary>
             /// Sets Target one below the lowest Z-index among the other children, so it ends up
             /// behind all of them. With siblings at 2 and -1 it gets -2; with no other children

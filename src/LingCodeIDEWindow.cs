@@ -1,4 +1,3 @@
-using CYLARA.ControlAttributes;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -120,19 +119,6 @@ namespace CYLARA
                     ?.Value.Trim() is { Length: > 0 } value && !value.Contains("$(")
                         ? value
                         : fallback;
-
-            public void BrowseIconFile(object sender, RoutedEventArgs e)
-            {
-                var selector = new OpenFileDialog
-                {
-                    Filter = "程序图标 (*.ico)|*.ico|所有文件 (*.*)|*.*",
-                    CheckFileExists = true
-                };
-                if (selector.ShowDialog(dialog) == true)
-                    iconPath.Text = selector.FileName;
-            }
-
-            public void CancelDialog(object sender, RoutedEventArgs e) => dialog.Close();
         }
 
         private static void SetProjectProperty(XDocument projectXml, string name, string value)
@@ -276,18 +262,16 @@ namespace CYLARA
             var error = new System.Text.StringBuilder();
             var reportedDiagnostics = new HashSet<string>(StringComparer.Ordinal);
             var reportedDiagnosticsLock = new object();
-            p.OutputDataReceived += (s, e) =>
+            var collector = new BuildOutputCollector
             {
-                if (e.Data == null) return;
-                output.AppendLine(e.Data);
-                TranslateAndAppendDiagnostic(e.Data, reportedDiagnostics, reportedDiagnosticsLock);
+                output = output,
+                error = error,
+                reportedDiagnostics = reportedDiagnostics,
+                reportedDiagnosticsLock = reportedDiagnosticsLock,
+                Context = new BuildContext { Owner = this, generatedProjectFolder = generatedProjectFolder }
             };
-            p.ErrorDataReceived += (s, e) =>
-            {
-                if (e.Data == null) return;
-                error.AppendLine(e.Data);
-                TranslateAndAppendDiagnostic(e.Data, reportedDiagnostics, reportedDiagnosticsLock);
-            };
+            p.OutputDataReceived += collector.OnOutputDataReceived;
+            p.ErrorDataReceived += collector.OnErrorDataReceived;
 
             p.Start();
             p.BeginOutputReadLine();

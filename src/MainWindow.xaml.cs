@@ -29,7 +29,7 @@ namespace CYLARA
 
             // Convert only resources that exist in the selected project; ordinary library URIs
             // and missing resources are left untouched.
-            foreach (var attribute in (document.Root?.DescendantsAndSelf() ?? Enumerable.Empty<XElement>()).SelectMany(element => element.Attributes()).Where(IsSourceOrIconAttribute))
+            foreach (var attribute in (document.Root?.DescendantsAndSelf() ?? Enumerable.Empty<XElement>()).SelectMany(element => element.Attributes()).Where(DelegateCache.Instance.IsSourceOrIconAttribute))
             {
                 if (!attribute.Value.StartsWith("/Assets/", StringComparison.OrdinalIgnoreCase))
                     continue;

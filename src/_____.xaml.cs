@@ -22,7 +22,7 @@ using System.Xml.XPath;
 
 namespace CYLARA
 {
-    public partial class LingCodeIDEWindow : Window, System.Windows.Markup.IComponentConnector
+    public partial class LingCodeIDEWindow : Window
     {
 		/// <summary>
 		/// 将指定的设计器窗口保存为XAML文件，包括窗口属性和控件定义。

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CYLARA
+{
+    public partial class App : Application
+    {
+    }
+}
