@@ -217,6 +217,8 @@ internal static class WpfApiCompletionProvider
                     break;
                 }
             }
+            // 变量/var names no type; the inferred new-type branch below resolves it.
+            if (typeName == "var") typeName = null;
         }
 
         if (typeName is null)

@@ -19,6 +19,11 @@ namespace CYLARA
         /// designed window keeps.
         /// </summary>
         public List<FrameworkElement> Controls = new();
+        /// <summary>
+        /// Event name to handler name for the designed window itself; the designer surface's Tag
+        /// points at this map while the window is open, and it is saved on the XAML root.
+        /// </summary>
+        public Dictionary<string, string> Events = new(System.StringComparer.Ordinal);
 
         public Brush Background { get; set; } = Brushes.White;
         public WindowStyle WindowStyle { get; set; } = WindowStyle.SingleBorderWindow;

@@ -260,10 +260,10 @@ namespace CYLARA
                 }
 
                 // 文本内容
-                if (ctrl is Button || ctrl is Label || ctrl is TextBox || ctrl is TextBlock)
+                if (ctrl is Button || ctrl is Label || ctrl is TextBox || ctrl is TextBlock || ctrl is CheckBox || ctrl is RadioButton)
                 {
                     AddGroupHeader("文本", false);
-                    // Reading and writing text go through GetContent and SetContent, so all four
+                    // Reading and writing text go through GetContent and SetContent, so all six
                     // control types share this one row.
                     PropertyPanel.Children.Add(CreatePropertyRow("内容", GetContent(ctrl), v => { SetContent(ctrl, v); _adorner?.InvalidateVisual(); }, false));
                 }

@@ -211,10 +211,11 @@ namespace CYLARA
             if (!File.Exists(codePath)) return;
             var code = File.ReadAllText(codePath);
             var changed = false;
-            foreach (var control in win.Controls)
+            foreach (var control in win.Controls.Append(SimWindow))
             {
-                // Only controls whose Tag is a dictionary of event name to handler name take part.
-                if (control.Tag is not System.Collections.Generic.Dictionary<string, string> events) continue;
+                // Only controls whose Tag is a dictionary of event name to handler name take part;
+                // the window's own events come from its map, with SimWindow standing for it.
+                if ((control == SimWindow ? win.Events : control.Tag) is not System.Collections.Generic.Dictionary<string, string> events) continue;
                 foreach (var evt in events)
                 {
                     var handler = evt.Value;
@@ -597,10 +598,12 @@ namespace CYLARA
             var index = text.IndexOf(query, start, System.StringComparison.OrdinalIgnoreCase);
             if (index < 0 && start > 0) index = text.IndexOf(query, 0, System.StringComparison.OrdinalIgnoreCase);
             if (index < 0) { AppendLog("未找到：" + query); return; }
-            ScriptEditor.Focus(); ScriptEditor.Select(index, query.Length); ScriptEditor.ScrollToLine(ScriptEditor.GetLineIndexFromCharacterIndex(index));
+            // ScrollToLine moves the caret to the line start, so the match is selected after it.
+            ScriptEditor.Focus(); ScriptEditor.ScrollToLine(ScriptEditor.GetLineIndexFromCharacterIndex(index)); ScriptEditor.Select(index, query.Length);
         }
 
-        private int GetEditorCaretOffset() => new System.Windows.Documents.TextRange(ScriptEditor.Document.ContentStart, ScriptEditor.Selection.Start).Text.Length;
+        // Line breaks count as one character, as in ScriptEditor.Text.
+        private int GetEditorCaretOffset() => new System.Windows.Documents.TextRange(ScriptEditor.Document.ContentStart, ScriptEditor.Selection.Start).Text.Replace("\r\n", "\n").Length;
         /// <summary>
         /// Font size is kept between 8 and 28 points; reset returns it to 13.
         /// </summary>

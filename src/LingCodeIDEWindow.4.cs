@@ -98,8 +98,8 @@ namespace CYLARA
             int end = content.IndexOf('\n', offset);
             if (end < 0) end = content.Length;
             ScriptEditor.Focus();
-            ScriptEditor.Select(offset, Math.Max(0, end - offset));
             ScriptEditor.ScrollToLine(targetLine - 1);
+            ScriptEditor.Select(offset, Math.Max(0, end - offset));
             AppendLog($"已定位到错误行：{System.IO.Path.GetFileName(sourceFile)} 第 {targetLine} 行");
             e.Handled = true;
         }
@@ -220,14 +220,10 @@ namespace CYLARA
 
         private void AppendLog(string msg)
         {
-            void Append()
-            {
-                TxtOutput.Text = (TxtOutput.Text ?? string.Empty) + "[" + DateTime.Now.ToLongTimeString() + "] " + msg.Trim() + Environment.NewLine;
-                TxtOutput.ScrollToEnd();
-            }
-
-            if (TxtOutput.Dispatcher.CheckAccess()) Append();
-            else TxtOutput.Dispatcher.Invoke(Append);
+            // 日志与状态栏都由 LogAppender 写入。
+            var appender = new LogAppender { Window = this, msg = msg.Trim() };
+            if (TxtOutput.Dispatcher.CheckAccess()) appender.AppendStatus();
+            else TxtOutput.Dispatcher.Invoke(appender.AppendStatus);
         }
 
         private void AddWindow_Click(object sender, RoutedEventArgs e)
@@ -325,15 +321,15 @@ namespace CYLARA
             else
             {
                 string folder = item.Tag as string;
-                if (folder != null && Directory.Exists(folder))
+                // 如果是项目，使用Views文件夹（项目根也是文件夹，须先判断）
+                if (string.Equals(folder, _currentProject?.Location, StringComparison.OrdinalIgnoreCase))
+                {
+                    return Directory.CreateDirectory(Path.Combine(_currentProject.Location, "Views")).FullName;
+                }
+                else if (folder != null && Directory.Exists(folder))
                 {
                     // 如果是文件夹，直接使用
                     return folder;
-                }
-                // 如果是项目，使用Views文件夹
-                else if (string.Equals(item.Tag as string, _currentProject?.Location, StringComparison.OrdinalIgnoreCase))
-                {
-                    return Path.Combine(_currentProject.Location, "Views");
                 }
                 else return null;
             }
@@ -475,6 +471,13 @@ namespace CYLARA
 
         }
 
+        /// <summary>WPF 元素（含窗口）的全部公共事件名，加载设计器 XAML 时据此移除事件处理器属性。</summary>
+        private static readonly HashSet<string> DesignerEventNames = typeof(FrameworkElement).Assembly.GetExportedTypes()
+            .Where(type => typeof(FrameworkElement).IsAssignableFrom(type))
+            .SelectMany(type => type.GetEvents())
+            .Select(eventInfo => eventInfo.Name)
+            .ToHashSet(StringComparer.Ordinal);
+
         /// <summary>直接从XAML文件内容加载窗口及控件，避免调用构造函数</summary>
         private DesignerWindow LoadWindowFromXamlContent(string xamlPath)
         {
@@ -497,25 +500,13 @@ namespace CYLARA
                 // 3. 解析Image的Source引用
                 cleanedXaml = ResolveImageResourcesForDesigner(cleanedXaml, xamlPath);
 
-                // 4. 移除不支持的自定义属性
+                // 4. 移除事件处理器属性（无代码时 XamlReader 无法加载），保留其他属性
                 cleanedXaml = Regex.Replace(cleanedXaml,
                     @"\s+([A-Z][a-zA-Z0-9]*)=\""[^\""]*\""",
                     match =>
                     {
                         string attrName = match.Value.Trim().Split('=')[0].Trim();
-                        // 保留标准WPF属性，移除其他属性
-                        var validAttrs = new[] { "Width", "Height", "Margin", "HorizontalAlignment", "VerticalAlignment",
-                                         "Background", "Foreground", "FontSize", "FontFamily", "FontWeight",
-                                         "Content", "Text", "Name", "x:Name", "Tag", "Style", "ToolTip",
-                                         "Canvas.Left", "Canvas.Top", "Panel.ZIndex", "Opacity", "Visibility",
-                                         "Title", "Icon", "Source", "UriSource", "StreamSource",
-                                         "BaseUri", "CacheOption", "DecodePixelWidth", "DecodePixelHeight",
-                                         "CreateOptions", "PixelWidth", "PixelHeight", "WindowStyle", "ResizeMode",
-                                         "ShowInTaskbar", "Topmost", "WindowStartupLocation", "MinWidth", "MinHeight", "WindowState" };
-
-                        if (validAttrs.Contains(attrName) || attrName.Contains('.') || attrName.EndsWith("Source", StringComparison.Ordinal) || attrName.StartsWith("x:", StringComparison.Ordinal))
-                            return match.Value;
-                        return "";
+                        return DesignerEventNames.Contains(attrName) ? "" : match.Value;
                     });
 
                 // 移除标签结束前剩余的空格

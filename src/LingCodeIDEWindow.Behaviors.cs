@@ -125,6 +125,8 @@ public partial class LingCodeIDEWindow
         SimWindow.Width = win.Width;
         SimWindow.Height = win.Height;
         SimWindow.Background = win.Background;
+        // Window events are edited through SimWindow's Tag, so it shares this window's map.
+        SimWindow.Tag = win.Events;
         // FindName is used so that a missing icon or title element is skipped instead of failing.
         if (FindName("SimWindowIcon") is Image windowIcon)
         {
@@ -273,14 +275,15 @@ public partial class LingCodeIDEWindow
             {
                 string sourceText = File.ReadAllText(path);
                 string scriptPath = path;
-                // A plain .cs file is translated and written next to itself as "<name>.cs.chcs",
-                // replacing any existing file of that name on every open. From then on the editor
-                // saves to the .chcs file, not to the .cs file.
+                // A plain .cs file is translated and written next to itself as "<name>.cs.chcs".
+                // From then on the editor saves to the .chcs file, not to the .cs file, and the
+                // refreshed tree lists only the .chcs file, so the .cs file is not opened again.
                 if (path.EndsWith(".cs", StringComparison.OrdinalIgnoreCase))
                 {
                     sourceText = ChineseCodeTranslator.TranslateToChinese(sourceText);
                     scriptPath = path + ".chcs";
                     File.WriteAllText(scriptPath, sourceText);
+                    RefreshProjectTree();
                 }
                 ScriptEditor.Text = sourceText;
                 _currentCodeFilePath = scriptPath;

@@ -29,10 +29,11 @@ public partial class LingCodeIDEWindow
             return;
         }
 
-        // The caret is measured as a character offset of the plain text from the document start.
-        // It and the selection length are captured before the text is replaced.
-        var caret = new TextRange(ScriptEditor.Document.ContentStart, ScriptEditor.Selection.Start).Text.Length;
-        var selectionLength = ScriptEditor.Selection.Text.Length;
+        // The caret is measured as a character offset of the plain text from the document start,
+        // with a line break counted once as in ScriptEditor.Text. It and the selection length are
+        // captured before the text is replaced.
+        var caret = GetEditorCaretOffset();
+        var selectionLength = ScriptEditor.Selection.Text.Replace("\r\n", "\n").Length;
         var formatted = ChineseCodeFormatter.Format(ScriptEditor.Text);
         ScriptEditor.Text = formatted;
         // Both values are clamped to the formatted text. For example, caret 50 with formatted

@@ -86,7 +86,7 @@ namespace CYLARA
             };
 
             string initialIcon = context.GetProjectValue("ApplicationIcon", "");
-            context.iconPath = context.AddFormRow("程序图标", initialIcon);
+            context.iconPath = context.AddFormRow("程序图标（ICO）", initialIcon);
             var browse = new Button { Content = "选择 ICO…", Margin = new Thickness(5, 3, 0, 3), Padding = new Thickness(5, 2, 5, 2) };
             browse.Click += context.BrowseIconFile;
             var iconRow = new DockPanel();
@@ -138,6 +138,8 @@ namespace CYLARA
         // =========================
         private async void BuildAndRun_Click(object sender, RoutedEventArgs e)
         {
+            if (!IsProjectOpen("编译并运行") || IsClassLibraryRefused()) return;
+            await BuildAndStartProject();
         }
 
         private async void PublishStandalone_Click(object sender, RoutedEventArgs e)
@@ -157,6 +159,79 @@ namespace CYLARA
 
         private async Task PublishProjectAsync(bool singleFile, bool nativeAot)
         {
+            if (!IsProjectOpen("发布")) return;
+            if (nativeAot && _currentProject.ProjectType != "Console Application")
+            {
+                MessageBox.Show(this, "Native AOT 静态编译仅支持控制台项目，WPF 不支持 Native AOT。", "发布", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
+            SaveOpenCodeFile();
+            // 发布到项目下的“发布”文件夹（项目树和翻译服务都会跳过它），自包含且面向本机运行时。
+            string publishFolder = Path.Combine(_currentProject.Location, "发布");
+            string options = $"-c Release -r {System.Runtime.InteropServices.RuntimeInformation.RuntimeIdentifier} --self-contained true -o \"{publishFolder}\" --nologo"
+                + (singleFile ? " -p:PublishSingleFile=true" : "")
+                + (nativeAot ? " -p:PublishAot=true" : "");
+            if (await BuildProject(_currentProject.Location, _currentProject.Name, "publish", options))
+                AppendLog("发布完成，输出目录：" + publishFolder);
+        }
+
+        /// <summary>
+        /// 没有打开的项目时给出与“项目属性”相同的提示。
+        /// </summary>
+        private bool IsProjectOpen(string caption)
+        {
+            if (_currentProject != null) return true;
+            MessageBox.Show(this, "请先打开或创建项目。", caption, MessageBoxButton.OK, MessageBoxImage.Information);
+            return false;
+        }
+
+        private bool IsClassLibraryRefused()
+        {
+            if (_currentProject?.ProjectType != "WPF Class Library") return false;
+            MessageBox.Show("WPF 控件库不能直接运行，请使用“编译为 EXE”以外的构建流程。", "无法运行", MessageBoxButton.OK, MessageBoxImage.Information);
+            return true;
+        }
+
+        private void SaveOpenCodeFile()
+        {
+            if (!string.IsNullOrEmpty(_currentCodeFilePath))
+                File.WriteAllText(_currentCodeFilePath, ScriptEditor.Text);
+        }
+
+        /// <summary>
+        /// 构建后启动程序：控制台项目用 dotnet 运行 net10.0 下的 dll，WPF 桌面项目启动 net10.0-windows 下的 exe。
+        /// </summary>
+        private async Task BuildAndStartProject()
+        {
+            SaveOpenCodeFile();
+            AppendLog("正在构建项目...");
+            bool built = await BuildProject(_currentProject.Location, _currentProject.Name);
+            if (!built)
+            {
+                MessageBox.Show("构建失败，请查看下方右侧的“错误信息”栏。", "运行失败", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
+            bool isConsole = _currentProject.ProjectType == "Console Application";
+            string assemblyPath = Path.Combine(
+                _currentProject.Location,
+                "GeneratedProject",
+                "bin",
+                "Debug",
+                isConsole ? "net10.0" : "net10.0-windows",
+                _currentProject.Name + (isConsole ? ".dll" : ".exe"));
+            if (!File.Exists(assemblyPath))
+                throw new FileNotFoundException("构建完成但未找到程序集。", assemblyPath);
+
+            Process.Start(new ProcessStartInfo
+            {
+                FileName = isConsole ? "dotnet" : assemblyPath,
+                Arguments = isConsole ? "\"" + assemblyPath + "\"" : string.Empty,
+                WorkingDirectory = Path.Combine(_currentProject.Location, "GeneratedProject"),
+                UseShellExecute = true
+            });
+            AppendLog(isConsole ? "控制台程序已启动。" : "程序已启动。");
         }
 
         // =========================
@@ -168,42 +243,11 @@ namespace CYLARA
 
             if (_currentProject?.ProjectType == "Console Application")
             {
-                if (!string.IsNullOrEmpty(_currentCodeFilePath))
-                    File.WriteAllText(_currentCodeFilePath, ScriptEditor.Text);
-                AppendLog("正在构建控制台项目...");
-                bool built = await BuildProject(_currentProject.Location, _currentProject.Name);
-                if (!built)
-                {
-                    MessageBox.Show("构建失败，请查看下方右侧的“错误信息”栏。", "运行失败", MessageBoxButton.OK, MessageBoxImage.Error);
-                    return;
-                }
-
-                string assemblyPath = Path.Combine(
-                    _currentProject.Location,
-                    "GeneratedProject",
-                    "bin",
-                    "Debug",
-                    "net10.0",
-                    _currentProject.Name + ".dll");
-                if (!File.Exists(assemblyPath))
-                    throw new FileNotFoundException("构建完成但未找到控制台程序集。", assemblyPath);
-
-                Process.Start(new ProcessStartInfo
-                {
-                    FileName = "dotnet",
-                    Arguments = "\"" + assemblyPath + "\"",
-                    WorkingDirectory = Path.Combine(_currentProject.Location, "GeneratedProject"),
-                    UseShellExecute = true
-                });
-                AppendLog("控制台程序已启动。");
+                await BuildAndStartProject();
                 return;
             }
 
-            if (_currentProject?.ProjectType == "WPF Class Library")
-            {
-                MessageBox.Show("WPF 控件库不能直接运行，请使用“编译为 EXE”以外的构建流程。", "无法运行", MessageBoxButton.OK, MessageBoxImage.Information);
-                return;
-            }
+            if (IsClassLibraryRefused()) return;
 
             RunPreviewWindow();
         }
@@ -211,6 +255,18 @@ namespace CYLARA
         private async void MenuBuildExe_Click(object sender, RoutedEventArgs e)
         {
             AppendLog("请联系微信客服：example_support 购买编译 年费49。永久编译授权129！");
+            if (!IsProjectOpen("编译为 EXE") || IsClassLibraryRefused()) return;
+
+            SaveOpenCodeFile();
+            if (!await BuildProject(_currentProject.Location, _currentProject.Name, "build", "-c Release --nologo"))
+                return;
+            string outputFolder = Path.Combine(
+                _currentProject.Location,
+                "GeneratedProject",
+                "bin",
+                "Release",
+                _currentProject.ProjectType == "Console Application" ? "net10.0" : "net10.0-windows");
+            AppendLog("程序已生成：" + Path.Combine(outputFolder, _currentProject.Name + ".exe"));
         }
 
         private async Task<bool> BuildProject(
@@ -527,7 +583,8 @@ namespace CYLARA
             string xaml = XamlWriter.Save(ctrl);
             ctrl.Name = originalName;
             ctrl.Tag = originalTag;
-            xaml = Regex.Replace(xaml, @"\s*xmlns(?::\w+)?=""[^""]*""", "");
+            // 只去掉默认和 x: 命名空间声明；其他前缀（如 ComboBox 字符串项的 xmlns:s）须保留。
+            xaml = Regex.Replace(xaml, @"\s*xmlns(?::x)?=""[^""]*""", "");
             xaml = Regex.Replace(xaml, @"\s+Tag=""[^""]*""", "");
             xaml = Regex.Replace(xaml, @"\s+Name=""[^""]*""", "");
             return xaml;

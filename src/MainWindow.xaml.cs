@@ -156,8 +156,9 @@ namespace CYLARA
 
         /// <summary>
         /// The result is a CLR type name that is translated into the language before use as the
-        /// handler's parameter type. Unlisted events, including Click and Checked, fall back to
-        /// RoutedEventArgs.
+        /// handler's parameter type. Unlisted events, such as Click, DataContextChanged or
+        /// LayoutUpdated, take the argument type of the event's own handler delegate, and
+        /// RoutedEventArgs when the control has no such event.
         /// </summary>
         private static string GetEventArgsType(FrameworkElement ctrl, string eventName) => eventName switch
         {
@@ -177,8 +178,15 @@ namespace CYLARA
             "IsEnabledChanged" or "IsVisibleChanged" => "System.Windows.DependencyPropertyChangedEventArgs",
             "Closing" => "System.ComponentModel.CancelEventArgs",
             "Closed" or "Activated" or "Deactivated" or "LocationChanged" => "System.EventArgs",
-            _ => "System.Windows.RoutedEventArgs"
+            _ => ctrl.GetType().GetEvent(eventName)?.EventHandlerType?.GetMethod("Invoke")?.GetParameters().LastOrDefault()?.ParameterType is Type argsType
+                ? FormatTypeName(argsType)
+                : "System.Windows.RoutedEventArgs"
         };
+
+        /// <summary>C# spelling of a type name, e.g. System.Windows.RoutedPropertyChangedEventArgs&lt;System.Object&gt;.</summary>
+        private static string FormatTypeName(Type type) => type.IsGenericType
+            ? type.FullName![..type.FullName!.IndexOf('`')] + "<" + string.Join(", ", type.GetGenericArguments().Select(FormatTypeName)) + ">"
+            : type.FullName!.Replace('+', '.');
 
         private static string GetEventMeaning(string eventName) => eventName switch
         {
@@ -304,28 +312,6 @@ namespace CYLARA
             {
                 txt.LostFocus += (s, e) => { RecordUndoState(); onChange(txt.Text); };
                 txt.KeyDown += (s, e) => { if (e.Key == Key.Enter) { RecordUndoState(); onChange(txt.Text); } };
-                // Double-click generation is wired only for labels outside the fixed
-                // general-property names and control-group words. The label text itself is used as
-                // the event name.
-                if (label != "名称" && label != "内容" && label != "X" && label != "Y"
-                    && label != "宽度" && label != "高度" && label != "Margin" && label != "水平对齐"
-                    && label != "垂直对齐" && label != "背景" && label != "前景" && label != "字体"
-                    && label != "字号" && label != "粗细" && !label.Contains("滑块")
-                    && !label.Contains("下拉") && !label.Contains("文本框") && !label.Contains("复选框")
-                    && !label.Contains("单选框"))
-                {
-                    // 双击事件名称行生成事件
-                    txt.MouseDoubleClick += (s, e) =>
-                    {
-                        // The control is read when the click happens, so it is whichever control
-                        // is selected then, not necessarily the one the row was built for.
-                        if (_selectedControl != null && !string.IsNullOrEmpty(label))
-                        {
-                            var evt = label;
-                            GenerateEventForControl(_selectedControl, evt);
-                        }
-                    };
-                }
             }
             row.Children.Add(txt);
             return row;
@@ -417,8 +403,8 @@ namespace CYLARA
             if (preferredMethodLocation >= 0)
             {
                 ScriptEditor.Focus();
-                ScriptEditor.Select(preferredMethodLocation, 0);
                 ScriptEditor.ScrollToLine(ScriptEditor.GetLineIndexFromCharacterIndex(preferredMethodLocation));
+                ScriptEditor.Select(preferredMethodLocation, 0);
             }
             AppendLog("跳转到方法：" + methodName);
         }

@@ -669,22 +669,21 @@ public sealed class SyntaxCodeEditor : RichTextBox
             '(' => ")", '[' => "]", '{' => "}", '"' => "\"", '\'' => "'", '“' => "”", '‘' => "’", _ => null
         };
 
-        if (closing == null)
+        // Typing a closer or quote that already sits at the caret steps over it, so auto-inserted
+        // pairs are not doubled. This runs before pairing, since quotes are paired too.
+        if (Selection.IsEmpty && typed is '"' or '\'' or ')' or ']' or '}' or '”' or '’')
         {
-            // Typing a closer or quote that already sits at the caret steps over it, so
-            // auto-inserted pairs are not doubled.
-            if (Selection.IsEmpty && typed is '"' or '\'' or ')' or ']' or '}' or '”' or '’')
+            string text = Text;
+            int caret = GetCaretOffset(text.Length);
+            if (caret < text.Length && text[caret] == typed)
             {
-                string text = Text;
-                int caret = GetCaretOffset(text.Length);
-                if (caret < text.Length && text[caret] == typed)
-                {
-                    CaretPosition = GetPointerAtOffset(caret + 1);
-                    e.Handled = true;
-                }
+                CaretPosition = GetPointerAtOffset(caret + 1);
+                e.Handled = true;
+                return;
             }
-            return;
         }
+
+        if (closing == null) return;
 
         string selected = Selection.Text;
         // The selection is wrapped in the pair. With no selection, this inserts the opener and
@@ -718,14 +717,14 @@ public sealed class SyntaxCodeEditor : RichTextBox
 
         // When the caret sits between "{" and "}", three lines are produced: the brace line, an
         // indented empty line, and the closer at the old indent. The caret is then moved back over
-        // the last line break and indent onto the middle line.
+        // the last line break (one character in Text) and indent onto the middle line.
         if (tokenPrefix.EndsWith('{') && nextToken.StartsWith('}'))
         {
             string innerIndent = indent + "    ";
             string inserted = Environment.NewLine + innerIndent + Environment.NewLine + indent;
             Selection.Text = inserted;
             string updatedText = Text;
-            CaretPosition = GetPointerAtOffset(Math.Max(0, GetCaretOffset(updatedText.Length) - Environment.NewLine.Length - indent.Length));
+            CaretPosition = GetPointerAtOffset(Math.Max(0, GetCaretOffset(updatedText.Length) - 1 - indent.Length));
             return;
         }
 

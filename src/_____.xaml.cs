@@ -76,6 +76,9 @@ namespace CYLARA
 				sb.Append($" MinHeight=\"{win.MinHeight}\"");
 			if (win.WindowState != System.Windows.WindowState.Normal)
 				sb.Append($" WindowState=\"{win.WindowState}\"");
+			// 窗口自身的事件绑定写在根元素上
+			foreach (var kv in win.Events.Where(kv => !string.IsNullOrWhiteSpace(kv.Value)))
+				sb.Append($" {kv.Key}=\"{EscapeXmlAttribute(ChineseCodeTranslator.Translate(kv.Value))}\"");
 			sb.AppendLine(">");
 			sb.AppendLine("    <Canvas>");
 
@@ -176,6 +179,10 @@ namespace CYLARA
 				var doc = new System.Xml.XmlDocument();
 				doc.LoadXml(xamlContent);
 				var root = doc.DocumentElement;
+				// 根元素上的事件属于窗口本身
+				foreach (System.Xml.XmlAttribute attr in root.Attributes)
+					if (!attr.Name.Contains(':') && typeof(Window).GetEvent(attr.Name) != null)
+						win.Events[attr.Name] = ChineseCodeTranslator.TranslateToChinese(attr.Value);
 				// local-name() matches Canvas despite the default WPF namespace. The first match
 				// in document order is the root Canvas.
 				var canvas = root.SelectSingleNode("//*[local-name()='Canvas']");
@@ -231,8 +238,8 @@ namespace CYLARA
 						if (string.IsNullOrEmpty(localName) || !char.IsUpper(localName[0]))
 							continue;
 
-						// 记录事件绑定
-						eventBindings[localName] = attr.Value;
+						// 记录事件绑定：XAML 中是翻译后的英文名，按 .chcs 中的中文名记录
+						eventBindings[localName] = ChineseCodeTranslator.TranslateToChinese(attr.Value);
 					}
 
 					var existingTags = designerCtrl.Tag as System.Collections.Generic.Dictionary<string, string>;
