@@ -94,12 +94,15 @@ public sealed class ProjectTranslationServiceTests : IDisposable
         Directory.CreateDirectory(Path.Combine(_project, "Assets"));
         File.WriteAllText(Path.Combine(_project, "Assets", "app.ico"), "icon");
 
-        ProjectTranslationService.GenerateTranslatedProject(_project);
         string generated = ProjectTranslationService.GenerateTranslatedProject(_project);
-
         string project = File.ReadAllText(Path.Combine(generated, "Demo.csproj"));
+        // The project already holding the item (as after saving the generated file back) gets no second one.
+        File.WriteAllText(Path.Combine(_project, "Demo.csproj"), project);
+        ProjectTranslationService.GenerateTranslatedProject(_project);
+
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(project, "<Resource Include=\"Assets\\\\\\*\\*\\\\\\*\" />"));
         Assert.True(project.IndexOf("<Resource", StringComparison.Ordinal) < project.LastIndexOf("</Project>", StringComparison.Ordinal));
+        Assert.Equal(project, File.ReadAllText(Path.Combine(generated, "Demo.csproj")));
     }
 
     [Fact]
