@@ -217,7 +217,7 @@ internal static class WpfApiCompletionProvider
                     break;
                 }
             }
-            // 变量/var names no type; the inferred new-type branch below resolves it.
+            // A 变量/var declaration names no type, so the inferred new-type branch below resolves it.
             if (typeName == "var") typeName = null;
         }
 

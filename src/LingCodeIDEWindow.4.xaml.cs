@@ -11,7 +11,7 @@ namespace CYLARA
         {
             internal bool IsOtherElement(FrameworkElement item) => !ReferenceEquals(item, Target);
 
-            // 置底时复用的子元素筛选委托，首次使用时创建。
+            // Child filter slot for SendToBack, filled on first use like the FuncCache slots.
             internal Func<FrameworkElement, bool>? ChildFilter;
 
             /// <summary>
