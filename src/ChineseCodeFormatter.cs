@@ -8,9 +8,9 @@ public static class ChineseCodeFormatter
     private const string IndentUnit = "    ";
 
     /// <summary>
-    /// Re-indents each line by its brace depth; a line that starts with '}' goes one level less.
-    /// Braces inside comments, strings and character literals (including the full-width “…” and
-    /// ‘…’ quotes) do not count, and lines inside a multi-line verbatim or raw string keep their
+    /// Re-indents each line by its brace depth (full-width ｛ ｝ count too); a line that starts
+    /// with '}' or '｝' goes one level less. Braces inside comments, strings and character literals
+    /// (including the full-width “…”, ‘…’, ＂…＂ and ＇…＇ quotes) do not count, and lines inside a multi-line verbatim or raw string keep their
     /// text. Trailing whitespace is removed, a run of blank lines is kept as one, and lines are
     /// joined with "\r\n". Formatting formatted code returns it unchanged.
     /// </summary>
@@ -29,7 +29,7 @@ public static class ChineseCodeFormatter
         {
             var startsInString = verbatim || rawQuotes > 0;
             var startsInComment = blockComment;
-            // Single-line literals ("…", '…', “…”, ‘…’) end at the line end even when unclosed.
+            // Single-line literals ("…", '…', “…”, ‘…’, ＂…＂, ＇…＇) end at the line end even when unclosed.
             var closingQuote = '\0';
             var delta = 0;
             for (var i = 0; i < line.Length; i++)
@@ -73,8 +73,9 @@ public static class ChineseCodeFormatter
                 else if (ch == '\'') closingQuote = '\'';
                 else if (ch == '“') closingQuote = '”';
                 else if (ch == '‘') closingQuote = '’';
-                else if (ch == '{') delta++;
-                else if (ch == '}') delta--;
+                else if (ch is '＂' or '＇') closingQuote = ch;
+                else if (ch is '{' or '｛') delta++;
+                else if (ch is '}' or '｝') delta--;
             }
 
             // A line that ends inside a multi-line string keeps its trailing characters, which
@@ -93,7 +94,7 @@ public static class ChineseCodeFormatter
             else
             {
                 var content = text.TrimStart();
-                var level = !startsInComment && content[0] == '}' ? depth - 1 : depth;
+                var level = !startsInComment && content[0] is '}' or '｝' ? depth - 1 : depth;
                 output.Add(string.Concat(Enumerable.Repeat(IndentUnit, Math.Max(0, level))) + content);
                 previousBlank = false;
             }

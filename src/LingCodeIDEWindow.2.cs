@@ -33,13 +33,14 @@ namespace CYLARA
                 // The header is built from the typed value even when no window is loaded.
                 PropertyPanel.Children.Add(CreatePropertyRow("标题", _currentWindow?.Title ?? "",
                     v => { if (_currentWindow != null) _currentWindow.Title = v; TabDesign.Header = v + " - 可视化设计"; }, false));
-                // The model window and the preview SimWindow are kept the same size. The canvas
-                // extent is recomputed so the design surface can still contain the preview. Text
-                // that doesn't parse changes nothing. The 800 and 450 defaults are only what is
+                // The model window and the preview SimWindow are kept the same size. The rows show
+                // SimWindow's size, which the resize handles change too. The canvas extent is
+                // recomputed so the design surface can still contain the preview. Text that
+                // doesn't parse changes nothing. The 800 and 450 defaults are only what is
                 // displayed when no window is loaded.
-                PropertyPanel.Children.Add(CreatePropertyRow("宽度", _currentWindow?.Width.ToString() ?? "800",
+                PropertyPanel.Children.Add(CreatePropertyRow("宽度", _currentWindow == null ? "800" : SimWindow.Width.ToString(),
                     v => { if (double.TryParse(v, out double n)) { _currentWindow.Width = n; SimWindow.Width = n; UpdateDesignCanvasExtent(); } }, false));
-                PropertyPanel.Children.Add(CreatePropertyRow("高度", _currentWindow?.Height.ToString() ?? "450",
+                PropertyPanel.Children.Add(CreatePropertyRow("高度", _currentWindow == null ? "450" : SimWindow.Height.ToString(),
                     v => { if (double.TryParse(v, out double n)) { _currentWindow.Height = n; SimWindow.Height = n; UpdateDesignCanvasExtent(); } }, false));
                 PropertyPanel.Children.Add(CreateColorPropertyRow("背景", _currentWindow?.Background,
                     v => { if (_currentWindow != null) _currentWindow.Background = v; SimWindow.Background = v; }));

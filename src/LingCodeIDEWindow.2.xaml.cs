@@ -206,10 +206,14 @@ namespace CYLARA
         private void GenerateEventHandlers(DesignerWindow win)
         {
             // Nothing is generated when the code-behind file is missing. The file is written once
-            // at the end and only if some stub was added.
+            // at the end and only if some stub was added. While the editor holds the file, its
+            // text (with unsaved edits) is the starting point, and it shows what was written.
             var codePath = GetWindowCodePath(win);
             if (!File.Exists(codePath)) return;
-            var code = File.ReadAllText(codePath);
+            var code = IsOpenInEditor(codePath) ? ScriptEditor.Text : File.ReadAllText(codePath);
+            // Handler names are compared in their C# spelling, as the build sees them. The code is
+            // translated when a handler is first checked, and again after each insertion.
+            string? translatedCode = null;
             var changed = false;
             foreach (var control in win.Controls.Append(SimWindow))
             {
@@ -227,7 +231,7 @@ namespace CYLARA
                     }
                     // The check runs against the text as updated so far, so a handler shared by
                     // two controls gets one stub.
-                    if (ContainsMethod(code, handler)) continue;
+                    if (ContainsMethod(translatedCode ??= ChineseCodeTranslator.Translate(code), ChineseCodeTranslator.Translate(handler))) continue;
                     var argsType = GetEventArgsType(control, evt.Key);
                     // The argument type is turned into the dialect's keywords to match the Chinese
                     // signature below.
@@ -236,6 +240,7 @@ namespace CYLARA
                     if (TryInsertMethodIntoClass(code, method, out var updated))
                     {
                         code = updated;
+                        translatedCode = null;
                         changed = true;
                     }
                     else
@@ -244,7 +249,9 @@ namespace CYLARA
                     }
                 }
             }
-            if (changed) File.WriteAllText(codePath, code);
+            if (!changed) return;
+            File.WriteAllText(codePath, code);
+            if (IsOpenInEditor(codePath)) ScriptEditor.Text = code;
         }
 
         #endregion
@@ -552,6 +559,8 @@ namespace CYLARA
             if (File.Exists(path)) { System.Windows.MessageBox.Show("同名中文脚本已存在。", "文件已存在", MessageBoxButton.OK, MessageBoxImage.Warning); return; }
             File.WriteAllText(path, "// 中文脚本：构建前自动翻译为 C#。\r\n");
             RefreshProjectTree();
+            // The open document is saved before the editor text is replaced.
+            SaveActiveDocument();
             ScriptEditor.Text = File.ReadAllText(path);
             _currentCodeFilePath = path;
             MainTabCtrl.SelectedItem = TabScript;

@@ -120,6 +120,8 @@ public partial class LingCodeIDEWindow
                     SetProjectProperty(projectXml, field.Key, field.Value.Text.Trim());
                 SetProjectProperty(projectXml, "ApplicationIcon", icon);
                 projectXml.Save(projectFile);
+                // While the editor holds the project file, it shows what was saved.
+                if (Owner.IsOpenInEditor(projectFile)) Owner.ScriptEditor.Text = File.ReadAllText(projectFile);
                 Owner.AppendLog("已保存程序图标和程序信息到项目文件");
                 // DialogResult is set only after the file has been saved, so a failed save keeps
                 // the dialog open.

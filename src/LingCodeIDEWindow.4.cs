@@ -71,7 +71,8 @@ namespace CYLARA
             if (index < 0) return;
 
             string text = TxtErrors.Text;
-            int lineStart = text.LastIndexOf("位置：", index, StringComparison.Ordinal);
+            // 从点击处往后两个字符开始找，点在“位置：”本身上时也找到本行
+            int lineStart = text.LastIndexOf("位置：", Math.Min(text.Length - 1, index + 2), StringComparison.Ordinal);
             if (lineStart < 0) return;
             int lineEnd = text.IndexOfAny(new[] { '\r', '\n' }, lineStart);
             if (lineEnd < 0) return;
@@ -83,8 +84,10 @@ namespace CYLARA
             if (!sourceFile.EndsWith(".chcs", StringComparison.OrdinalIgnoreCase) || !File.Exists(sourceFile)) return;
 
             int targetLine = int.Parse(match.Groups["line"].Value, System.Globalization.CultureInfo.InvariantCulture);
-            string content = File.ReadAllText(sourceFile);
-            ScriptEditor.Text = content;
+            SaveActiveDocument();
+            ScriptEditor.Text = File.ReadAllText(sourceFile);
+            // 按编辑器的文本计算偏移：换行算一个字符，与 Select 使用的偏移一致
+            string content = ScriptEditor.Text;
             _currentCodeFilePath = sourceFile;
             MainTabCtrl.SelectedItem = TabScript;
 
@@ -386,11 +389,18 @@ namespace CYLARA
                     if (isDir)
                     {
                         Directory.Delete(path, true);
+                        // 文件夹下的窗口一并从内存中移除
+                        _windows.RemoveAll(w => IsAtOrUnder(GetWindowXamlPath(w), path));
+                        if (_mainWindowDesigner != null && IsAtOrUnder(GetWindowXamlPath(_mainWindowDesigner), path))
+                            _mainWindowDesigner = null;
                     }
                     else
                     {
                         File.Delete(path);
                     }
+                    // 编辑器不再保存到已删除的路径
+                    if (IsAtOrUnder(_currentCodeFilePath, path))
+                        _currentCodeFilePath = string.Empty;
 
                     // 如果是窗口文件，需要从窗口列表中移除
                     if (path.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase) ||
@@ -445,6 +455,12 @@ namespace CYLARA
                 {
                     File.Move(path, newPath);
                 }
+                // IDE 记住的位于旧路径或其下的路径都改到新路径下（窗口路径先算，它可能依赖项目位置）
+                string Moved(string p) => IsAtOrUnder(p, path) ? Path.GetFullPath(Path.Combine(newPath, Path.GetRelativePath(path, p))) : p;
+                foreach (var window in _windows.Append(_mainWindowDesigner).OfType<DesignerWindow>())
+                    window.FilePath = Moved(GetWindowXamlPath(window));
+                _currentProject.Location = Moved(_currentProject.Location);
+                _currentCodeFilePath = Moved(_currentCodeFilePath);
                 RefreshProjectTree();
                 AppendLog("已重命名：" + currentName + " -> " + newName);
             }
@@ -452,6 +468,14 @@ namespace CYLARA
             {
                 MessageBox.Show("重命名失败：" + ex.Message);
             }
+        }
+
+        /// <summary>path 是 root 本身或位于 root 之下时返回 true；空路径返回 false。</summary>
+        private static bool IsAtOrUnder(string path, string root)
+        {
+            if (string.IsNullOrEmpty(path)) return false;
+            string relative = Path.GetRelativePath(root, path);
+            return relative == "." || (relative != ".." && !relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal) && !Path.IsPathRooted(relative));
         }
 
         private void ShowMainWindowDesigner()
@@ -481,6 +505,7 @@ namespace CYLARA
         /// <summary>直接从XAML文件内容加载窗口及控件，避免调用构造函数</summary>
         private DesignerWindow LoadWindowFromXamlContent(string xamlPath)
         {
+            Window? loadedWindow = null;
             try
             {
                 // 1. 读取XAML原始内容
@@ -515,7 +540,7 @@ namespace CYLARA
                 // 5. 使用XamlReader加载无代码的XAML，实例化控件树
                 using var stringReader = new StringReader(cleanedXaml);
                 using var xmlReader = System.Xml.XmlReader.Create(stringReader);
-                var loadedWindow = XamlReader.Load(xmlReader) as Window;
+                loadedWindow = XamlReader.Load(xmlReader) as Window;
 
                 if (loadedWindow == null)
                     return null;
@@ -577,6 +602,11 @@ namespace CYLARA
             {
                 AppendLog("加载窗口文件失败：" + ex.Message);
                 return null;
+            }
+            finally
+            {
+                // 读取完后关闭这个从未显示的窗口：WPF 把它计入应用程序的窗口，不关闭则关掉 IDE 后进程不退出
+                loadedWindow?.Close();
             }
         }
 

@@ -152,6 +152,8 @@ public partial class LingCodeIDEWindow
         MainTabCtrl.SelectedItem = TabDesign;
         _selectedControl = null;
         RemoveSelection();
+        // The panels still hold the old window's control rows, so they are cleared too.
+        ShowEmptyPropertyPanel();
     }
 
     private void ProjectTree_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -230,6 +232,7 @@ public partial class LingCodeIDEWindow
                 // source text.
                 if (designerName.Equals("App.xaml", StringComparison.OrdinalIgnoreCase))
                 {
+                    SaveActiveDocument();
                     ScriptEditor.Text = File.ReadAllText(path);
                     _currentCodeFilePath = path;
                     MainTabCtrl.SelectedItem = TabScript;
@@ -265,6 +268,7 @@ public partial class LingCodeIDEWindow
                 }
                 else
                 {
+                    SaveActiveDocument();
                     ScriptEditor.Text = File.ReadAllText(path);
                     _currentCodeFilePath = path;
                     MainTabCtrl.SelectedItem = TabScript;
@@ -273,6 +277,9 @@ public partial class LingCodeIDEWindow
             }
             else if (path.EndsWith(".chcs", StringComparison.OrdinalIgnoreCase) || path.EndsWith(".cs", StringComparison.OrdinalIgnoreCase))
             {
+                // Each branch that puts another file into the editor saves the open document
+                // first, as OpenXamlSource_Click does.
+                SaveActiveDocument();
                 string sourceText = File.ReadAllText(path);
                 string scriptPath = path;
                 // A plain .cs file is translated and written next to itself as "<name>.cs.chcs".
@@ -293,6 +300,7 @@ public partial class LingCodeIDEWindow
             else if (path.EndsWith(".csproj", StringComparison.OrdinalIgnoreCase))
             {
                 // 显示项目文件信息
+                SaveActiveDocument();
                 var content = File.ReadAllText(path);
                 ScriptEditor.Text = content;
                 _currentCodeFilePath = path;
@@ -302,9 +310,12 @@ public partial class LingCodeIDEWindow
             else
             {
                 // 尝试作为文本文件打开
+                SaveActiveDocument();
                 try
                 {
                     string content = File.ReadAllText(path);
+                    // ReadAllText 读二进制文件不会抛出异常，含 NUL 字符的文件按二进制文件拒绝
+                    if (content.Contains('\0')) throw new InvalidDataException();
                     ScriptEditor.Text = content;
                     _currentCodeFilePath = path;
                     MainTabCtrl.SelectedItem = TabScript;

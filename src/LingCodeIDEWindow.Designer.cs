@@ -120,8 +120,10 @@ public partial class LingCodeIDEWindow
             Name = window.Name,
             Title = window.Title,
             IconPath = window.IconPath,
-            Width = window.Width,
-            Height = window.Height,
+            // The size is the one the designer shows: the resize handles change SimWindow, and
+            // the window's own size is only updated when it is saved.
+            Width = SimWindow.Width,
+            Height = SimWindow.Height,
             Background = window.Background,
             WindowStyle = window.WindowStyle,
             ResizeMode = window.ResizeMode,

@@ -193,11 +193,21 @@ namespace CYLARA
             return true;
         }
 
+        /// <summary>
+        /// 构建前保存编辑器中的文件，再保存设计器中的窗口及其事件方法。
+        /// </summary>
         private void SaveOpenCodeFile()
         {
             if (!string.IsNullOrEmpty(_currentCodeFilePath))
                 File.WriteAllText(_currentCodeFilePath, ScriptEditor.Text);
+            SaveProject();
         }
+
+        /// <summary>
+        /// 编辑器打开的正是该文件时返回 true（按完整路径比较，不区分大小写）。
+        /// </summary>
+        private bool IsOpenInEditor(string path) => !string.IsNullOrWhiteSpace(_currentCodeFilePath)
+            && string.Equals(Path.GetFullPath(path), Path.GetFullPath(_currentCodeFilePath), StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// 构建后启动程序：控制台项目用 dotnet 运行 net10.0 下的 dll，WPF 桌面项目启动 net10.0-windows 下的 exe。
@@ -361,6 +371,9 @@ namespace CYLARA
                 _dragControlType = item.Tag?.ToString();
         }
 
+        // 工具箱拖放数据的格式，只有设计画布接收
+        private const string ToolBoxDataFormat = "CYLARA.ToolBoxControlType";
+
         // =========================
         // ★ MouseMove：按住左键移动时才启动拖动
         // =========================
@@ -368,7 +381,8 @@ namespace CYLARA
         {
             if (e.LeftButton == MouseButtonState.Pressed && !string.IsNullOrEmpty(_dragControlType))
             {
-                DragDrop.DoDragDrop(ToolBoxList, _dragControlType, DragDropEffects.Copy);
+                // 以设计器专用格式携带控件类型，文本框不会把它当作文本接收
+                DragDrop.DoDragDrop(ToolBoxList, new DataObject(ToolBoxDataFormat, _dragControlType), DragDropEffects.Copy);
                 _dragControlType = string.Empty;
             }
         }
@@ -403,7 +417,7 @@ namespace CYLARA
                 return;
             }
 
-            string? type = e.Data.GetData(DataFormats.StringFormat) as string;
+            string? type = e.Data.GetData(ToolBoxDataFormat) as string;
             if (string.IsNullOrEmpty(type)) return;
 
             // 创建 第一层控件
@@ -449,6 +463,8 @@ namespace CYLARA
             if (layer != null)
             {
                 _adorner = new DesignerAdorner(ctrl, RecordUndoState);
+                // 手柄调整大小结束后，属性行按控件的新尺寸和位置重建
+                _adorner.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent, new System.Windows.Controls.Primitives.DragCompletedEventHandler((_, _) => RefreshPropertyPanel(ctrl)));
                 layer.Add(_adorner);
             }
 
@@ -500,6 +516,8 @@ namespace CYLARA
 
         private void SimWindowClient_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            // 移动结束后，属性行按控件的新位置重建
+            if (_moveMode && _selectedControl != null) RefreshPropertyPanel(_selectedControl);
             _moveMode = false;
             SimWindowClient.ReleaseMouseCapture();
         }

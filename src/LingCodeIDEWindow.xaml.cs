@@ -40,6 +40,12 @@ namespace CYLARA
             _uiReady = true;
             AppendLog("请先创建窗口");
             PreviewKeyDown += LingCodeIDEWindow_PreviewKeyDown;
+            // A text box on the canvas refuses the toolbox's control type and marks DragOver
+            // handled; the canvas still accepts it, so the drop reaches SimWindowClient_Drop.
+            SimWindowClient.AddHandler(DragDrop.DragOverEvent, new DragEventHandler((_, e) =>
+            {
+                if (e.Data.GetDataPresent(ToolBoxDataFormat)) e.Effects = DragDropEffects.Copy;
+            }), true);
             // Hooked as a routed event on the editor so the line-number column scrolls vertically
             // along with the text.
             ScriptEditor.AddHandler(

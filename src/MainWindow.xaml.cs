@@ -129,7 +129,7 @@ namespace CYLARA
             return string.Empty;
         }
 
-        private static IReadOnlyList<string> GetSupportedEvents(FrameworkElement ctrl)
+        private IReadOnlyList<string> GetSupportedEvents(FrameworkElement ctrl)
         {
             // Reflected events come first. Distinct keeps the first occurrence, so names added
             // both by reflection and below, such as SelectionChanged for a TextBox, appear once.
@@ -150,7 +150,8 @@ namespace CYLARA
             if (ctrl is PasswordBox) names.Add("PasswordChanged");
             if (ctrl is RangeBase) names.Add("ValueChanged");
             if (ctrl is ToggleButton) { names.Add("Checked"); names.Add("Unchecked"); names.Add("Indeterminate"); }
-            if (ctrl is Window) names.AddRange(new[] { "Closing", "Closed", "ContentRendered", "Activated", "Deactivated", "LocationChanged", "StateChanged", "SourceInitialized" });
+            // The designed window is shown as SimWindow, a Border, which stands for the Window.
+            if (ctrl is Window || ctrl == SimWindow) names.AddRange(new[] { "Closing", "Closed", "ContentRendered", "Activated", "Deactivated", "LocationChanged", "StateChanged", "SourceInitialized" });
             return names.Distinct(StringComparer.Ordinal).ToArray();
         }
 
@@ -353,10 +354,12 @@ namespace CYLARA
             var codePath = GetWindowCodePath(_currentWindow);
             if (!File.Exists(codePath)) { AppendLog("找不到代码文件：" + codePath); return; }
 
-            // The method check and insertion work on the file on disk, not the editor text.
-            string codeContent = File.ReadAllText(codePath);
-            // An existing method is not duplicated; it is only bound and jumped to.
-            if (ContainsMethod(codeContent, methodName))
+            // The method check and insertion start from the editor text while the editor holds this
+            // file, so unsaved edits are kept, and from the file on disk otherwise.
+            string codeContent = IsOpenInEditor(codePath) ? ScriptEditor.Text : File.ReadAllText(codePath);
+            // An existing method is not duplicated; it is only bound and jumped to. Names are
+            // compared in their C# spelling, as the build sees them.
+            if (ContainsMethod(ChineseCodeTranslator.Translate(codeContent), ChineseCodeTranslator.Translate(methodName)))
             {
                 AppendLog("方法 " + methodName + " 已存在，跳转到定义...");
             }
@@ -391,10 +394,9 @@ namespace CYLARA
             if (_selectedControl == ctrl) RefreshPropertyPanel(ctrl);
 
             // 刷新代码编辑器
-            string content = File.ReadAllText(codePath);
-            // The editor is reloaded from disk so it shows the inserted method, replacing whatever
-            // it held. Setting the path makes GetEventHandler read the editor for this file.
-            ScriptEditor.Text = content;
+            // The editor shows the code with the inserted method, replacing whatever it held.
+            // Setting the path makes GetEventHandler read the editor for this file.
+            ScriptEditor.Text = codeContent;
             _currentCodeFilePath = codePath;
             MainTabCtrl.SelectedItem = TabScript;
             // This looks for the generated signature form. If an existing method is written

@@ -173,12 +173,12 @@ public sealed class SyntaxCodeEditor : RichTextBox
         };
 
         _highlightTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
-        _highlightTimer.Tick += (_, _) => { _highlightTimer.Stop(); ApplySyntaxHighlighting(); };
+        _highlightTimer.Tick += (_, _) => { _highlightTimer.Stop(); _updatingText = true; try { ApplySyntaxHighlighting(); } finally { _updatingText = false; } };
         TextChanged += (_, _) =>
         {
-            // Text's setter raises TextChanged while it rebuilds the document. It bumps the
-            // version and highlights on its own, so the debounce and completion refresh are
-            // skipped here.
+            // Text's setter raises TextChanged while it rebuilds the document, and a highlighting
+            // pass raises it for each colour change. Neither is an edit, so the debounce and
+            // completion refresh are skipped here.
             if (_updatingText) return;
             _textVersion++;
             // Stopping and then starting the timer restarts the 300 ms wait. Highlighting runs
@@ -400,12 +400,12 @@ public sealed class SyntaxCodeEditor : RichTextBox
                 Document.Blocks.Clear();
                 Document.Blocks.Add(new Paragraph(new Run(value ?? string.Empty)) { Margin = new Thickness(0) });
                 CaretPosition = Document.ContentStart;
+                ApplySyntaxHighlighting();
             }
             finally
             {
                 _updatingText = false;
             }
-            ApplySyntaxHighlighting();
         }
     }
 
@@ -694,9 +694,11 @@ public sealed class SyntaxCodeEditor : RichTextBox
         else
         {
             string text = Text;
-            int insertionOffset = GetCaretOffset(text.Length) - selected.Length - closing.Length;
+            // A line break counts as one character in the editor's offsets.
+            int selectedLength = NormalizeLineEndings(selected).Length;
+            int insertionOffset = GetCaretOffset(text.Length) - selectedLength - closing.Length;
             // The originally selected text is reselected inside the new brackets.
-            Selection.Select(GetPointerAtOffset(insertionOffset + 1), GetPointerAtOffset(insertionOffset + 1 + selected.Length));
+            Selection.Select(GetPointerAtOffset(insertionOffset + 1), GetPointerAtOffset(insertionOffset + 1 + selectedLength));
         }
         e.Handled = true;
     }
@@ -706,14 +708,15 @@ public sealed class SyntaxCodeEditor : RichTextBox
         string text = Text;
         int caret = GetCaretOffset(text.Length);
         // The search starts at caret - 1, so a newline right at the caret is not taken as the
-        // start of the current line.
-        int lineStart = text.LastIndexOf('\n', Math.Max(0, caret - 1));
+        // start of the current line. At offset 0 the line starts at 0.
+        int lineStart = caret == 0 ? -1 : text.LastIndexOf('\n', caret - 1);
         lineStart = lineStart < 0 ? 0 : lineStart + 1;
         string linePrefix = text[lineStart..caret];
         // The new line copies the leading tabs and spaces of the current line.
         string indent = new(linePrefix.TakeWhile(character => character == '\t' || character == ' ').ToArray());
         string tokenPrefix = linePrefix.TrimEnd();
-        string nextToken = caret < text.Length ? text[caret..].TrimStart() : string.Empty;
+        // Only spaces and tabs are skipped, so a "}" counts only when it is on the same line.
+        string nextToken = caret < text.Length ? text[caret..].TrimStart(' ', '\t') : string.Empty;
 
         // When the caret sits between "{" and "}", three lines are produced: the brace line, an
         // indented empty line, and the closer at the old indent. The caret is then moved back over

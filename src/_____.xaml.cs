@@ -159,6 +159,8 @@ namespace CYLARA
 			System.Xml.Linq.XDocument.Parse(xamlContent);
 
 			File.WriteAllText(xamlPath, xamlContent);
+			// 编辑器以源码打开该 XAML 时，显示刚保存的内容，避免旧文本在下次保存时覆盖它
+			if (IsOpenInEditor(xamlPath)) ScriptEditor.Text = xamlContent;
 			AppendLog("保存窗口：" + win.Name + " -> " + xamlPath);
 		}
 

@@ -12,15 +12,16 @@ public class ChineseCodeFormatterTests
         Assert.Equal(
             "命名空间 演示\r\n{\r\n    公共 类 甲\r\n    {\r\n        公共 无返回 乙()\r\n        {\r\n            如果 (真) { 打印(1); }\r\n        }\r\n    }\r\n}",
             ChineseCodeFormatter.Format(source));
+        Assert.Equal("类 甲｛\r\n    整数 乙；\r\n｝", ChineseCodeFormatter.Format("类 甲｛\n整数 乙；\n｝"));
     }
 
     [Fact]
     public void Format_ignores_braces_in_comments_strings_and_char_literals()
     {
-        const string source = "类 甲\n{\n字符串 a = \"{\";\n字符 b = '{';\n字符串 c = “{”;\n字符串 d = ‘{’;\n// {\n/* { */\n字符串 e = \"\\\"{\";\n}\n打印(1);";
+        const string source = "类 甲\n{\n字符串 a = \"{\";\n字符 b = '{';\n字符串 c = “{”;\n字符串 d = ‘{’;\n字符串 f = ＂{＂ + ＇{＇;\n// {\n/* { */\n字符串 e = \"\\\"{\";\n}\n打印(1);";
 
         Assert.Equal(
-            "类 甲\r\n{\r\n    字符串 a = \"{\";\r\n    字符 b = '{';\r\n    字符串 c = “{”;\r\n    字符串 d = ‘{’;\r\n    // {\r\n    /* { */\r\n    字符串 e = \"\\\"{\";\r\n}\r\n打印(1);",
+            "类 甲\r\n{\r\n    字符串 a = \"{\";\r\n    字符 b = '{';\r\n    字符串 c = “{”;\r\n    字符串 d = ‘{’;\r\n    字符串 f = ＂{＂ + ＇{＇;\r\n    // {\r\n    /* { */\r\n    字符串 e = \"\\\"{\";\r\n}\r\n打印(1);",
             ChineseCodeFormatter.Format(source));
     }
 

@@ -49,6 +49,16 @@ public class ChineseCodeTranslatorTests
     }
 
     [Fact]
+    public void Translate_gives_a_handler_read_back_from_xaml_the_csharp_name_of_its_chcs_method()
+    {
+        // XAML holds ToolTip1_Opened, the designer reads it back as 工具提示1_Opened, and the .chcs
+        // file declares 提示1_Opened: the designer's check for an existing method compares them
+        // in this C# form.
+        Assert.Equal(ChineseCodeTranslator.Translate("提示1_Opened"),
+            ChineseCodeTranslator.Translate(ChineseCodeTranslator.TranslateToChinese("ToolTip1_Opened")));
+    }
+
+    [Fact]
     public void Translate_writes_full_width_quotes_as_escaped_ascii_literals_and_leaves_comments()
     {
         Assert.Equal("Console.WriteLine(\"他说\\\"好\\\"\"); // 打印（注释）",
