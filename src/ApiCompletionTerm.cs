@@ -62,8 +62,11 @@ internal static class WpfApiCompletionProvider
             var parameters = extension.GetParameters();
             // An extension applies when its first (this) parameter accepts the receiver type, so
             // extensions on an interface or base type such as IEnumerable<T> show up for derived
-            // types too.
-            if (parameters.Length == 0 || !parameters[0].ParameterType.IsAssignableFrom(type)) continue;
+            // types too. An open generic one such as IEnumerable<TSource> accepts a receiver that
+            // is or implements a constructed form of the same generic type.
+            if (parameters.Length == 0 || !(parameters[0].ParameterType.IsAssignableFrom(type) ||
+                parameters[0].ParameterType is { IsGenericType: true, ContainsGenericParameters: true } thisType &&
+                type.GetInterfaces().Prepend(type).Any(candidate => candidate.IsGenericType && candidate.GetGenericTypeDefinition() == thisType.GetGenericTypeDefinition()))) continue;
 
             string name = extension.Name;
             string args = string.Join(", ", parameters.Skip(1).Select(parameter => parameter.ParameterType.Name + " " + parameter.Name));

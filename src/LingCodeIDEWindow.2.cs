@@ -39,19 +39,19 @@ namespace CYLARA
                 // doesn't parse changes nothing. The 800 and 450 defaults are only what is
                 // displayed when no window is loaded.
                 PropertyPanel.Children.Add(CreatePropertyRow("宽度", _currentWindow == null ? "800" : SimWindow.Width.ToString(),
-                    v => { if (double.TryParse(v, out double n)) { _currentWindow.Width = n; SimWindow.Width = n; UpdateDesignCanvasExtent(); } }, false));
+                    v => { if (double.TryParse(v, out double n)) { if (_currentWindow != null) _currentWindow.Width = n; SimWindow.Width = n; UpdateDesignCanvasExtent(); } }, false));
                 PropertyPanel.Children.Add(CreatePropertyRow("高度", _currentWindow == null ? "450" : SimWindow.Height.ToString(),
-                    v => { if (double.TryParse(v, out double n)) { _currentWindow.Height = n; SimWindow.Height = n; UpdateDesignCanvasExtent(); } }, false));
+                    v => { if (double.TryParse(v, out double n)) { if (_currentWindow != null) _currentWindow.Height = n; SimWindow.Height = n; UpdateDesignCanvasExtent(); } }, false));
                 PropertyPanel.Children.Add(CreateColorPropertyRow("背景", _currentWindow?.Background,
                     v => { if (_currentWindow != null) _currentWindow.Background = v; SimWindow.Background = v; }));
                 AddGroupHeader("图标", false);
                 PropertyPanel.Children.Add(CreateWindowIconPropertyRow());
                 PropertyPanel.Children.Add(CreateComboBoxRow("窗口样式", _currentWindow?.WindowStyle.ToString() ?? "SingleBorderWindow",
                     new[] { "None", "SingleBorderWindow", "ThreeDBorderWindow", "ToolWindow" },
-                    v => { if (Enum.TryParse(v, out WindowStyle style)) _currentWindow.WindowStyle = style; }));
+                    v => { if (_currentWindow != null && Enum.TryParse(v, out WindowStyle style)) _currentWindow.WindowStyle = style; }));
                 PropertyPanel.Children.Add(CreateComboBoxRow("调整大小", _currentWindow?.ResizeMode.ToString() ?? "CanResize",
                     new[] { "CanResize", "CanResizeWithGrip", "NoResize" },
-                    v => { if (Enum.TryParse(v, out ResizeMode mode)) _currentWindow.ResizeMode = mode; }));
+                    v => { if (_currentWindow != null && Enum.TryParse(v, out ResizeMode mode)) _currentWindow.ResizeMode = mode; }));
                 PropertyPanel.Children.Add(CreateCheckBoxRow("显示在任务栏", _currentWindow?.ShowInTaskbar ?? true,
                     v => { if (_currentWindow != null) _currentWindow.ShowInTaskbar = v; }));
                 PropertyPanel.Children.Add(CreateCheckBoxRow("置顶", _currentWindow?.Topmost ?? false,

@@ -280,7 +280,14 @@ namespace CYLARA
 
             if (dlg.ShowDialog() == true)
             {
-                OpenProjectFile(dlg.FileName);
+                try
+                {
+                    OpenProjectFile(dlg.FileName);
+                }
+                catch (System.Exception ex)
+                {
+                    MessageBox.Show("打开项目失败：" + ex.Message, "打开失败", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -508,7 +515,7 @@ namespace CYLARA
 
         /// <summary>
         /// Reads the first textual occurrence of attr="…". Returns 0 when the attribute is absent
-        /// or its value does not parse; parsing uses the current culture.
+        /// or its value does not parse; XAML numbers are parsed in the invariant culture.
         /// </summary>
         private double GetDoubleAttribute(string text, string attr)
         {
@@ -518,7 +525,7 @@ namespace CYLARA
             start += pattern.Length;
             int end = text.IndexOf("\"", start);
             string value = text.Substring(start, end - start);
-            double.TryParse(value, out double result);
+            double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double result);
             return result;
         }
 

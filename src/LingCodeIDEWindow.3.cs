@@ -110,7 +110,8 @@ namespace CYLARA
             };
             pickBtn.Click += (s, e) =>
             {
-                var result = ShowColorPicker(initialColor);
+                // The picker starts from the colour shown now, which the hex box may have changed.
+                var result = ShowColorPicker(((SolidColorBrush)colorPreview.Background).Color);
                 if (result.HasValue)
                 {
                     RecordUndoState();
@@ -518,8 +519,9 @@ namespace CYLARA
                 string fullIconPath = Path.GetFullPath(windowIconUri.LocalPath);
                 string relative = Path.GetRelativePath(assetsFolder, fullIconPath);
                 // A relative result of ".." or one starting with "..\" means the icon lies above
-                // the Assets folder. Such a path is left as an absolute file URI.
-                if (relative != ".." && !relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                // the Assets folder, and a rooted one that it lies on another drive. Such a path is
+                // left as an absolute file URI.
+                if (relative != ".." && !relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal) && !Path.IsPathRooted(relative))
                 {
                     // Each path segment is escaped on its own so the separators stay "/". For
                     // example, "sub\my icon.ico" becomes "/Assets/sub/my%20icon.ico".
@@ -537,9 +539,9 @@ namespace CYLARA
 
                 string fullImagePath = Path.GetFullPath(uri.LocalPath);
                 string relative = Path.GetRelativePath(assetsFolder, fullImagePath);
-                // Images above the Assets folder keep their absolute file URI, as the window icon
-                // does.
-                if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                // Images above the Assets folder or on another drive keep their absolute file URI,
+                // as the window icon does.
+                if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal) || Path.IsPathRooted(relative))
                     continue;
 
                 sourceAttribute.Value = "/Assets/" + string.Join("/", relative.Split(Path.DirectorySeparatorChar).Select(Uri.EscapeDataString));

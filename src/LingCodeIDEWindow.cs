@@ -624,7 +624,7 @@ namespace CYLARA
             xamlSb.AppendLine("        xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\"");
             xamlSb.AppendLine("        xmlns:local=\"clr-namespace:" + _currentProject.Name + "\"");
             xamlSb.AppendLine("        mc:Ignorable=\"d\"");
-            xamlSb.AppendLine($"        Title=\"{title}\" Height=\"{SimWindow.Height}\" Width=\"{SimWindow.Width}\">");
+            xamlSb.AppendLine(FormattableString.Invariant($"        Title=\"{title}\" Height=\"{SimWindow.Height}\" Width=\"{SimWindow.Width}\">"));
             xamlSb.AppendLine("    <Canvas>");
 
             foreach (FrameworkElement child in SimWindowClient.Children)

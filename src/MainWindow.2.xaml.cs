@@ -67,17 +67,19 @@ namespace CYLARA
             if (dialog.ShowDialog(this) != true)
                 return;
 
+            LingCodeIDEWindow? ide = null;
             try
             {
                 // Loading happens before Show, so a file that fails to open never shows a
-                // half-loaded workbench.
-                var ide = new LingCodeIDEWindow();
+                // half-loaded workbench; it is closed instead.
+                ide = new LingCodeIDEWindow();
                 ide.OpenProjectFile(dialog.FileName);
                 ide.Show();
                 this.Close();
             }
             catch (Exception ex)
             {
+                ide?.Close();
                 MessageBox.Show("打开项目失败：" + ex.Message, "打开失败", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }

@@ -394,8 +394,10 @@ namespace CYLARA
             if (_selectedControl == ctrl) RefreshPropertyPanel(ctrl);
 
             // 刷新代码编辑器
-            // The editor shows the code with the inserted method, replacing whatever it held.
-            // Setting the path makes GetEventHandler read the editor for this file.
+            // The editor shows the code with the inserted method. Another file that it held is
+            // written first, so its unsaved edits are kept. Setting the path makes GetEventHandler
+            // read the editor for this file.
+            if (!IsOpenInEditor(codePath) && !string.IsNullOrWhiteSpace(_currentCodeFilePath)) File.WriteAllText(_currentCodeFilePath, ScriptEditor.Text);
             ScriptEditor.Text = codeContent;
             _currentCodeFilePath = codePath;
             MainTabCtrl.SelectedItem = TabScript;

@@ -117,11 +117,12 @@ namespace CYLARA
             // switching.
             bool exeChecked = isPro && ChkCreateExe.IsChecked == true;
 
+            LingCodeIDEWindow? mainIdeWindow = null;
             try
             {
                 // The project type passed here is always "WPF Desktop Application", whatever the
                 // combo shows.
-                var mainIdeWindow = new LingCodeIDEWindow(name, loc, "WPF Desktop Application");
+                mainIdeWindow = new LingCodeIDEWindow(name, loc, "WPF Desktop Application");
                 mainIdeWindow.SetBuildAvailability(exeChecked);
 
                 if (RdoScript.IsChecked == true)
@@ -131,7 +132,7 @@ namespace CYLARA
                 if (!string.IsNullOrEmpty(remark))
                 {
                     // The README is written after the IDE window is built. A failed write falls
-                    // into the catch, and this dialog stays open.
+                    // into the catch, which closes that window, and this dialog stays open.
                     string notePath = System.IO.Path.Combine(projectPath, "README.md");
                     // Any existing file is overwritten. For name Demo and remark Hi, the file
                     // holds "# Demo", a blank line, then "Hi".
@@ -143,6 +144,7 @@ namespace CYLARA
             }
             catch (Exception ex)
             {
+                mainIdeWindow?.Close();
                 MessageBox.Show("项目创建失败：" + ex.Message, "创建失败", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }

@@ -67,10 +67,13 @@ public static class ProjectTranslationService
             }
             else if ((extension.Equals(".xaml", StringComparison.OrdinalIgnoreCase) ||
                       extension.Equals(".cs", StringComparison.OrdinalIgnoreCase)) &&
-                     File.Exists(Path.Combine(sourceRoot, relativePath + ".chcs")))
+                     (File.Exists(Path.Combine(sourceRoot, relativePath + ".chcs")) ||
+                      extension.Equals(".cs", StringComparison.OrdinalIgnoreCase) &&
+                      File.Exists(Path.Combine(sourceRoot, Path.ChangeExtension(relativePath, ".chcs")))))
             {
-                // A .cs or .xaml file with a sibling ".chcs" script is skipped so the script's
-                // output is not overwritten by the copy.
+                // A .cs or .xaml file with a sibling ".chcs" script, or a .cs file beside a
+                // short-form "Main.chcs", is skipped so the script's output is not overwritten by
+                // the copy.
                 continue;
             }
             else

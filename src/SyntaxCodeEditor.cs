@@ -659,9 +659,9 @@ public sealed class SyntaxCodeEditor : RichTextBox
 
     private void Editor_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-        // Only a single typed character with no modifier is handled. IME strings and shortcut
-        // input pass through unchanged.
-        if (string.IsNullOrEmpty(e.Text) || e.Text.Length != 1 || Keyboard.Modifiers != ModifierKeys.None) return;
+        // Only a single typed character with no modifier but Shift is handled, since brackets and
+        // quotes need Shift on common layouts. IME strings and shortcut input pass through unchanged.
+        if (string.IsNullOrEmpty(e.Text) || e.Text.Length != 1 || (Keyboard.Modifiers & ~ModifierKeys.Shift) != ModifierKeys.None) return;
 
         char typed = e.Text[0];
         string? closing = typed switch

@@ -55,7 +55,8 @@ namespace CYLARA
 			sb.AppendLine($"        xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\"");
 			sb.AppendLine($"        xmlns:local=\"clr-namespace:{_currentProject.Name}\"");
 			sb.AppendLine($"        mc:Ignorable=\"d\"");
-			sb.Append($"        Title=\"{EscapeXmlAttribute(resourceKey)}\" Height=\"{win.Height}\" Width=\"{win.Width}\"");
+			// XAML 数值按固定区域格式写出，小数点不随系统区域变成逗号
+			sb.Append(FormattableString.Invariant($"        Title=\"{EscapeXmlAttribute(resourceKey)}\" Height=\"{win.Height}\" Width=\"{win.Width}\""));
 			if (!string.IsNullOrWhiteSpace(win.IconPath))
 				sb.Append($" Icon=\"{EscapeXmlAttribute(win.IconPath)}\"");
 			if (win.Background != null && win.Background != Brushes.White) // 只有设置了非默认颜色时输出
@@ -71,9 +72,9 @@ namespace CYLARA
 			if (win.WindowStartupLocation != System.Windows.WindowStartupLocation.Manual)
 				sb.Append($" WindowStartupLocation=\"{win.WindowStartupLocation}\"");
 			if (win.MinWidth > 0)
-				sb.Append($" MinWidth=\"{win.MinWidth}\"");
+				sb.Append(FormattableString.Invariant($" MinWidth=\"{win.MinWidth}\""));
 			if (win.MinHeight > 0)
-				sb.Append($" MinHeight=\"{win.MinHeight}\"");
+				sb.Append(FormattableString.Invariant($" MinHeight=\"{win.MinHeight}\""));
 			if (win.WindowState != System.Windows.WindowState.Normal)
 				sb.Append($" WindowState=\"{win.WindowState}\"");
 			// 窗口自身的事件绑定写在根元素上
