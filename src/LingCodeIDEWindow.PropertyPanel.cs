@@ -147,16 +147,16 @@ namespace CYLARA
                 AddGroupHeader("行为", false);
                 PropertyPanel.Children.Add(CreateCheckBoxRow("启用", ctrl.IsEnabled, v => ctrl.IsEnabled = v));
                 PropertyPanel.Children.Add(CreateCheckBoxRow("可聚焦", ctrl.Focusable, v => ctrl.Focusable = v));
-                if (ctrl is Control tabControl)
+                if (ctrl is Control tabStopControl)
                 {
-                    PropertyPanel.Children.Add(CreateCheckBoxRow("参与 Tab 键", tabControl.IsTabStop,
-                        v => tabControl.IsTabStop = v));
+                    PropertyPanel.Children.Add(CreateCheckBoxRow("参与 Tab 键", tabStopControl.IsTabStop,
+                        v => tabStopControl.IsTabStop = v));
                     // Tab order is offered only for Control, which owns IsTabStop and TabIndex.
                     // Negative or non-numeric input is ignored.
-                    PropertyPanel.Children.Add(CreatePropertyRow("Tab 顺序", tabControl.TabIndex.ToString(), v =>
+                    PropertyPanel.Children.Add(CreatePropertyRow("Tab 顺序", tabStopControl.TabIndex.ToString(), v =>
                     {
                         if (int.TryParse(v, out int n) && n >= 0)
-                            tabControl.TabIndex = n;
+                            tabStopControl.TabIndex = n;
                     }, false));
                 }
                 PropertyPanel.Children.Add(CreateComboBoxRow("可见性", ctrl.Visibility.ToString(),

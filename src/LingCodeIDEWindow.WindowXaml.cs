@@ -38,7 +38,7 @@ namespace CYLARA
 
 			StringBuilder sb = new StringBuilder();
 			// Falls back to the window name when Title is null.
-			string resourceKey = win.Title ?? win.Name;
+			string title = win.Title ?? win.Name;
 			// 获取窗口的后台代码文件
 			string windowCodePath = GetWindowCodePath(win);
 			string sourceCode = File.Exists(windowCodePath) ? File.ReadAllText(windowCodePath) : string.Empty;
@@ -56,7 +56,7 @@ namespace CYLARA
 			sb.AppendLine($"        xmlns:local=\"clr-namespace:{_currentProject.Name}\"");
 			sb.AppendLine($"        mc:Ignorable=\"d\"");
 			// XAML 数值按固定区域格式写出，小数点不随系统区域变成逗号
-			sb.Append(FormattableString.Invariant($"        Title=\"{EscapeXmlAttribute(resourceKey)}\" Height=\"{win.Height}\" Width=\"{win.Width}\""));
+			sb.Append(FormattableString.Invariant($"        Title=\"{EscapeXmlAttribute(title)}\" Height=\"{win.Height}\" Width=\"{win.Width}\""));
 			if (!string.IsNullOrWhiteSpace(win.IconPath))
 				sb.Append($" Icon=\"{EscapeXmlAttribute(win.IconPath)}\"");
 			if (win.Background != null && win.Background != Brushes.White) // 只有设置了非默认颜色时输出
@@ -93,12 +93,12 @@ namespace CYLARA
 				controlXaml = NormalizeImageResourceForProject(controlXaml);
 
 				// 添加 Panel.ZIndex 属性
-				string zIndexAttr = System.Text.RegularExpressions.Regex.IsMatch(controlXaml, @"\sPanel\.ZIndex=") ? string.Empty : $" Panel.ZIndex=\"{System.Windows.Controls.Panel.GetZIndex(ctrl)}\"";
+				string extraAttributes = System.Text.RegularExpressions.Regex.IsMatch(controlXaml, @"\sPanel\.ZIndex=") ? string.Empty : $" Panel.ZIndex=\"{System.Windows.Controls.Panel.GetZIndex(ctrl)}\"";
 				var controlName = ctrl.Name ?? string.Empty;
-				var legacyControlName = ChineseCodeTranslator.Translate(controlName);
+				var translatedControlName = ChineseCodeTranslator.Translate(controlName);
 				if (!string.IsNullOrEmpty(controlName))
 				{
-					zIndexAttr += " x:Name=\"" + EscapeXmlAttribute(controlName) + "\"";
+					extraAttributes += " x:Name=\"" + EscapeXmlAttribute(controlName) + "\"";
 				}
 				// Works on a copy, so the control's own Tag is never changed while saving.
 				var preservedTags = ctrl.Tag is System.Collections.Generic.Dictionary<string, string> existingTags
@@ -109,7 +109,7 @@ namespace CYLARA
 				foreach (string guiEventName in liveSupportedEvents)
 				{
 					string candidate1 = ctrl.Name + "_" + guiEventName;
-					string candidate2 = legacyControlName + "_" + guiEventName;
+					string candidate2 = translatedControlName + "_" + guiEventName;
 					// The lookbehind rejects a letter, digit or underscore before the name, so
 					// "Btn_Click" is not found inside "MyBtn_Click(". The name must be followed by
 					// "(" after optional spaces. The current name is tried before the translated
@@ -124,11 +124,11 @@ namespace CYLARA
 					// Skips blank handlers and any event the control markup already writes, which
 					// avoids duplicate attributes.
 					if (!string.IsNullOrWhiteSpace(value) && !controlXaml.Contains(" " + kv.Key + "=\""))
-						zIndexAttr += $" {kv.Key}=\"{EscapeXmlAttribute(value)}\"";
+						extraAttributes += $" {kv.Key}=\"{EscapeXmlAttribute(value)}\"";
 				}
 
 				// 将属性插入到控件开始标签中（确保插入正确位置：在 '>' 前，且避免放到自闭合标签或子元素之后）
-				if (!string.IsNullOrEmpty(zIndexAttr))
+				if (!string.IsNullOrEmpty(extraAttributes))
 				{
 					// Inserts before the first '>'. For self-closing markup it inserts before the
 					// '/': `<Button Content="a"/>` becomes `<Button Content="a"
@@ -144,7 +144,7 @@ namespace CYLARA
 						if (p >= 0 && controlXaml[p] == '/')
 							insertPos = p;
 
-						controlXaml = controlXaml.Insert(insertPos, zIndexAttr);
+						controlXaml = controlXaml.Insert(insertPos, extraAttributes);
 					}
 				}
 
@@ -262,7 +262,7 @@ namespace CYLARA
 					if (File.Exists(windowCodePath))
 					{
 						var sourceCode = File.ReadAllText(windowCodePath);
-						var designerCtrlName = ChineseCodeTranslator.Translate(designerCtrl.Name ?? string.Empty);
+						var translatedCtrlName = ChineseCodeTranslator.Translate(designerCtrl.Name ?? string.Empty);
 						foreach (var guiEventName in GetSupportedEvents(designerCtrl))
 						{
 							// The source file only fills events that have no binding yet.
@@ -270,7 +270,7 @@ namespace CYLARA
 								continue;
 
 							string candidate1 = designerCtrl.Name + "_" + guiEventName;
-							string candidate2 = designerCtrlName + "_" + guiEventName;
+							string candidate2 = translatedCtrlName + "_" + guiEventName;
 							string? handlerName = new[] { candidate1, candidate2 }
 								.FirstOrDefault(name => ContainsMethod(sourceCode, name));
 							if (handlerName != null)
