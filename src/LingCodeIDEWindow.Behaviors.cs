@@ -613,7 +613,7 @@ public partial class LingCodeIDEWindow
             string folderName = System.IO.Path.GetFileName(subDir);
             // "bin" and "obj" are compared case-sensitively, while the other two folder names are
             // compared ignoring case.
-            if (folderName == "bin" || folderName == "obj" || folderName.Equals("发布", StringComparison.OrdinalIgnoreCase) || folderName.Equals("GeneratedProject", StringComparison.OrdinalIgnoreCase))
+            if (folderName == "bin" || folderName == "obj" || folderName.Equals("发布", StringComparison.OrdinalIgnoreCase) || folderName.Equals(ProjectTranslationService.GeneratedProjectDirectoryName, StringComparison.OrdinalIgnoreCase))
                 continue; // 跳过构建目录
 
             TreeViewItem folderNode = new()

@@ -17,13 +17,13 @@ namespace CYLARA
             /// <summary>
             /// Sets Target one below the lowest Z-index among the other children, so it ends up
             /// behind all of them. With siblings at 2 and -1 it gets -2; with no other children
-            /// DefaultIfEmpty(1) gives 0. The cast throws if SimWindowClient is not a Panel.
+            /// DefaultIfEmpty(1) gives 0.
             /// </summary>
             internal void SendToBack()
             {
                 Panel.SetZIndex(
                     Target,
-                    ((Panel)Owner.SimWindowClient).Children
+                    Owner.SimWindowClient.Children
                         .OfType<FrameworkElement>()
                         .Where(ChildFilter ?? (ChildFilter = IsOtherChild))
                         .Select(FuncCache.ZIndexSelector ?? (FuncCache.ZIndexSelector = Panel.GetZIndex))

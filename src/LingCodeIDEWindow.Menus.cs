@@ -376,7 +376,7 @@ namespace CYLARA
                     // whatever the letter case.
                     if (relativePath.Split('\\', '/').Any(part => part.Equals("bin", System.StringComparison.OrdinalIgnoreCase) ||
                                                                part.Equals("obj", System.StringComparison.OrdinalIgnoreCase) ||
-                                                               part.Equals("GeneratedProject", System.StringComparison.OrdinalIgnoreCase) ||
+                                                               part.Equals(ProjectTranslationService.GeneratedProjectDirectoryName, System.StringComparison.OrdinalIgnoreCase) ||
                                                                part.Equals(".vs", System.StringComparison.OrdinalIgnoreCase)))
                         continue;
 
@@ -452,9 +452,7 @@ namespace CYLARA
 
                 using var reader = new StringReader(xamlContent);
                 using var xmlReader = XmlReader.Create(reader);
-                var window = System.Windows.Markup.XamlReader.Load(xmlReader) as Window;
-
-                if (window is not Window loadedWindow)
+                if (System.Windows.Markup.XamlReader.Load(xmlReader) is not Window loadedWindow)
                 {
                     AppendLog("加载失败：文件内容不是有效的 Window");
                     return;

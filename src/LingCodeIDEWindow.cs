@@ -226,7 +226,7 @@ namespace CYLARA
             bool isConsole = _currentProject.ProjectType == "Console Application";
             string assemblyPath = Path.Combine(
                 _currentProject.Location,
-                "GeneratedProject",
+                ProjectTranslationService.GeneratedProjectDirectoryName,
                 "bin",
                 "Debug",
                 isConsole ? "net10.0" : "net10.0-windows",
@@ -238,7 +238,7 @@ namespace CYLARA
             {
                 FileName = isConsole ? "dotnet" : assemblyPath,
                 Arguments = isConsole ? "\"" + assemblyPath + "\"" : string.Empty,
-                WorkingDirectory = Path.Combine(_currentProject.Location, "GeneratedProject"),
+                WorkingDirectory = Path.Combine(_currentProject.Location, ProjectTranslationService.GeneratedProjectDirectoryName),
                 UseShellExecute = true
             });
             AppendLog(isConsole ? "控制台程序已启动。" : "程序已启动。");
@@ -272,7 +272,7 @@ namespace CYLARA
                 return;
             string outputFolder = Path.Combine(
                 _currentProject.Location,
-                "GeneratedProject",
+                ProjectTranslationService.GeneratedProjectDirectoryName,
                 "bin",
                 "Release",
                 _currentProject.ProjectType == "Console Application" ? "net10.0" : "net10.0-windows");
